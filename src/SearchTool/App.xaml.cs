@@ -18,8 +18,9 @@ namespace SearchTool
             string language = database.GetValue("AppLanguage", "default");
             if (language != "default")
             {
-                CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(language);
-                CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture;
+                var culture = new CultureInfo(language);
+                CultureInfo.DefaultThreadCurrentUICulture = culture;
+                CultureInfo.CurrentUICulture = culture;
             }
 
             var viewModel = new MainViewModel(database, new IndexingService(database));

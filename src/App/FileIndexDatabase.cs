@@ -205,14 +205,15 @@ namespace App
                         return;
                     }
 
-                    // This command runs outside the transaction below. Its effect stays even if an
-                    // insert then throws and the inserts are rolled back.
-                    command.CommandText = Text.StringResources.GetText53();
-                    _ = command.ExecuteNonQuery();
-
                     // Bulk Insert via Transaction
                     using (SqliteTransaction transaction = connection.BeginTransaction())
                     {
+                        // The old rows are removed inside the same transaction as the inserts, so
+                        // a failed insert rolls the removal back as well.
+                        command.CommandText = Text.StringResources.GetText53();
+                        command.Transaction = transaction;
+                        _ = command.ExecuteNonQuery();
+
                         using (SqliteCommand cmdInsert = connection.CreateCommand())
                         {
                             cmdInsert.CommandText = Text.StringResources.GetText54();
@@ -235,8 +236,8 @@ namespace App
                             }
                         }
                         // If any insert throws before this point, disposing the transaction rolls
-                        // back every insert, so the list is written whole or not at all. Duplicate
-                        // paths are inserted as given.
+                        // back the removal and every insert, so the list is replaced whole or not
+                        // at all. Duplicate paths are inserted as given.
                         transaction.Commit();
                     }
                 }

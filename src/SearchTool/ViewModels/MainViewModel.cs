@@ -483,9 +483,17 @@ namespace SearchTool.ViewModels
         [RelayCommand]
         private void CopyFilePath(FileItem? item)
         {
-            if (item != null)
+            if (item != null && !string.IsNullOrEmpty(item.Path))
             {
-                Clipboard.SetText(item.Path);
+                // Another program may hold the clipboard open, and then SetText throws.
+                try
+                {
+                    Clipboard.SetText(item.Path);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show(Properties.Resources.CannotCopyPath, Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 

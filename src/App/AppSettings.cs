@@ -14,6 +14,7 @@ namespace App
         private static readonly string _appDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), StringResources.GetText14());
         private static readonly string _secureModeFlagFile = Path.Combine(_appDataDir, StringResources.GetText21());
         private static readonly string _foldersConfigFile = Path.Combine(_appDataDir, StringResources.GetText22());
+        private static readonly string _secureKeyFile = Path.Combine(_appDataDir, "secure.key");
         
         public static string TargetFoldersJson
         {
@@ -47,7 +48,12 @@ namespace App
                 if (value)
                 {
                     if (!File.Exists(_secureModeFlagFile))
+                    {
+                        // A new random secret goes into the key, kept so that only this Windows
+                        // user can read it.
+                        File.WriteAllBytes(_secureKeyFile, ProtectedData.Protect(RandomNumberGenerator.GetBytes(32), null, DataProtectionScope.CurrentUser));
                         File.WriteAllText(_secureModeFlagFile, StringResources.GetText20());
+                    }
                 }
                 else
                 {
@@ -56,5 +62,11 @@ namespace App
                 }
             }
         }
+
+        /// <summary>
+        /// The secret made when secure mode was last turned on, or null when secure mode was
+        /// turned on before secrets were kept.
+        /// </summary>
+        public static string? SecureModeSecret => File.Exists(_secureKeyFile) ? Convert.ToHexString(ProtectedData.Unprotect(File.ReadAllBytes(_secureKeyFile), null, DataProtectionScope.CurrentUser)) : null;
     }
 }

@@ -13,8 +13,9 @@ namespace App
     public static class MachineIdentity
     {
         /// <summary>
-        /// Gets a unique encryption key based on the machine name and Windows Product ID.
-        /// 장비 이름과 Windows Product ID를 조합하여 고유한 암호화 키를 생성합니다.
+        /// Gets a unique encryption key based on the machine name, Windows Product ID and the
+        /// user's secret from <see cref="AppSettings.SecureModeSecret"/>.
+        /// 장비 이름, Windows Product ID와 사용자 비밀 값을 조합하여 고유한 암호화 키를 생성합니다.
         /// </summary>
         public static string ComputeMachineId()
         {
@@ -41,10 +42,11 @@ namespace App
             }
             catch { }
 
-            // The key depends on the machine name and the product ID. Renaming the machine, or a
-            // different product ID, gives a different key from the one the database was created
-            // with.
-            var raw = Environment.MachineName + Text.StringResources.GetText64() + productId + Text.StringResources.GetText76();
+            // The key depends on the machine name, the product ID and the secret kept when secure
+            // mode was turned on; a database encrypted before secrets were kept still opens with
+            // the fixed part in its place. Renaming the machine, or a different product ID, gives
+            // a different key from the one the database was created with.
+            var raw = Environment.MachineName + Text.StringResources.GetText64() + productId + (AppSettings.SecureModeSecret ?? Text.StringResources.GetText76());
             using (var sha = SHA256.Create())
             {
                 var bytes = sha.ComputeHash(Encoding.UTF8.GetBytes(raw));

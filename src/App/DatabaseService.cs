@@ -47,7 +47,7 @@ namespace App
 
             _transaction = _connection.BeginTransaction();
 
-            // FindFile, GetOrCreateDirectoryId
+            // FindDirectory, GetOrCreateDirectoryId
             _getItemCmd = _connection.CreateCommand();
             _getItemCmd.CommandText = StringResources.GetText25();
             // Parameter objects are created once. The methods below only set their Value and
@@ -55,7 +55,7 @@ namespace App
             _getItemCmd.Parameters.Add(new SqliteParameter { ParameterName = StringResources.GetText26() });
             _getItemCmd.Transaction = _transaction;
 
-            // SaveSetting
+            // AddDirectory
             _addItemCmd = _connection.CreateCommand();
             _addItemCmd.CommandText = StringResources.GetText27();
             _addItemCmd.Parameters.Add(new SqliteParameter { ParameterName = StringResources.GetText26() });
@@ -81,10 +81,10 @@ namespace App
             _deleteCmd.Transaction = _transaction;
         }
 
-        public IndexedFile? FindFile(string fullPath)
+        public IndexedFile? FindDirectory(string fullPath)
         {
-            ((SqliteParameter)_getItemCmd.Parameters[StringResources.GetText26()]).Value = fullPath;
-            // FindFile and GetOrCreateDirectoryId share this command. Each reader is disposed
+            _getItemCmd.Parameters[StringResources.GetText26()].Value = fullPath;
+            // FindDirectory and GetOrCreateDirectoryId share this command. Each reader is disposed
             // before the command runs again.
             using (var reader = _getItemCmd.ExecuteReader())
             {
@@ -102,10 +102,10 @@ namespace App
             return null;
         }
 
-        public long SaveSetting(string fullPath, string fileName)
+        public long AddDirectory(string fullPath, string lastWriteTime)
         {
-            ((SqliteParameter)_addItemCmd.Parameters[StringResources.GetText26()]).Value = fullPath;
-            ((SqliteParameter)_addItemCmd.Parameters[StringResources.GetText28()]).Value = fileName;
+            _addItemCmd.Parameters[StringResources.GetText26()].Value = fullPath;
+            _addItemCmd.Parameters[StringResources.GetText28()].Value = lastWriteTime;
             // ExecuteScalar gives the first column of the first row. It is converted to long.
             return Convert.ToInt64(_addItemCmd.ExecuteScalar());
         }
@@ -124,16 +124,16 @@ namespace App
         public void InsertFileBatch(IEnumerable<FileItem> files)
         {
             // Nothing is committed here. Rows are written for good only at RenewTransaction or
-            // Commit2.
+            // Commit.
             foreach (var file in files)
             {
-                ((SqliteParameter)_insertCmd.Parameters[StringResources.GetText30()]).Value = file.Name;
-                ((SqliteParameter)_insertCmd.Parameters[StringResources.GetText31()]).Value = file.DirId;
-                ((SqliteParameter)_insertCmd.Parameters[StringResources.GetText32()]).Value = file.Extension;
-                ((SqliteParameter)_insertCmd.Parameters[StringResources.GetText33()]).Value = file.Size;
-                ((SqliteParameter)_insertCmd.Parameters[StringResources.GetText34()]).Value = file.ModifiedDate.Ticks;
-                ((SqliteParameter)_insertCmd.Parameters[StringResources.GetText35()]).Value = file.IsDirectory ? 1 : 0;
-                ((SqliteParameter)_insertCmd.Parameters[StringResources.GetText36()]).Value = HangulJamo.DecomposeHangul(file.Name);
+                _insertCmd.Parameters[StringResources.GetText30()].Value = file.Name;
+                _insertCmd.Parameters[StringResources.GetText31()].Value = file.DirId;
+                _insertCmd.Parameters[StringResources.GetText32()].Value = file.Extension;
+                _insertCmd.Parameters[StringResources.GetText33()].Value = file.Size;
+                _insertCmd.Parameters[StringResources.GetText34()].Value = file.ModifiedDate.Ticks;
+                _insertCmd.Parameters[StringResources.GetText35()].Value = file.IsDirectory ? 1 : 0;
+                _insertCmd.Parameters[StringResources.GetText36()].Value = HangulJamo.DecomposeHangul(file.Name);
                 // Ticks are stored as an integer and IsDirectory as 1 or 0. The last parameter
                 // takes the Hangul-decomposed form of the name.
                 _insertCmd.ExecuteNonQuery();
@@ -142,7 +142,7 @@ namespace App
 
         public void RemoveFilesOfDirectory(long dirId)
         {
-            ((SqliteParameter)_deleteCmd.Parameters[StringResources.GetText31()]).Value = dirId;
+            _deleteCmd.Parameters[StringResources.GetText31()].Value = dirId;
             _deleteCmd.ExecuteNonQuery();
         }
 
@@ -165,7 +165,7 @@ namespace App
             }
         }
 
-        public void RenameDirectory(long id, string lastWriteTime)
+        public void UpdateDirectoryTime(long id, string lastWriteTime)
         {
             using (var cmd = _connection.CreateCommand())
             {
@@ -179,7 +179,7 @@ namespace App
 
         public long GetOrCreateDirectoryId(string fullPath)
         {
-            ((SqliteParameter)_getItemCmd.Parameters[StringResources.GetText26()]).Value = fullPath;
+            _getItemCmd.Parameters[StringResources.GetText26()].Value = fullPath;
             using (var reader = _getItemCmd.ExecuteReader())
             {
                 if (reader.Read())
@@ -218,7 +218,7 @@ namespace App
         /// <summary>
         /// Ends the current transaction without starting another one.
         /// </summary>
-        public void Commit2()
+        public void Commit()
         {
             _transaction.Commit();
         }

@@ -54,7 +54,7 @@ namespace App
                 // index holds for that range. The store has no way to list the other folders.
                 foreach (string path in targetFolders.Concat(recentlyIndexed).Where(p => !Directory.Exists(p)))
                 {
-                    IndexedFile? gone = store.FindFile(path);
+                    IndexedFile? gone = store.FindDirectory(path);
                     if (gone != null)
                     {
                         store.RemoveFilesOfDirectory(gone.Id);
@@ -93,7 +93,7 @@ namespace App
                     }
 
                     string lastWriteTime = directory.LastWriteTime.ToString(timeFormat);
-                    IndexedFile? indexed = store.FindFile(path);
+                    IndexedFile? indexed = store.FindDirectory(path);
                     if (!isForce && indexed != null && indexed.LastWriteTime == lastWriteTime)
                     {
                         continue;
@@ -103,13 +103,13 @@ namespace App
                     long dirId;
                     if (indexed == null)
                     {
-                        dirId = store.SaveSetting(path, lastWriteTime);
+                        dirId = store.AddDirectory(path, lastWriteTime);
                     }
                     else
                     {
                         dirId = indexed.Id;
                         store.RemoveFilesOfDirectory(dirId);
-                        store.RenameDirectory(dirId, lastWriteTime);
+                        store.UpdateDirectoryTime(dirId, lastWriteTime);
                     }
 
                     store.InsertFileBatch(entries.Select(entry => new FileItem
@@ -128,7 +128,7 @@ namespace App
                     }
                 }
 
-                store.Commit2();
+                store.Commit();
             }
 
             if (removedAny)

@@ -287,8 +287,8 @@ namespace App
             }
 
             // 공백으로 분리하여 논리곱(AND) 검색 지원
-            string[] array = searchText.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (array.Length == 0)
+            string[] terms = searchText.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (terms.Length == 0)
             {
                 return results;
             }
@@ -308,27 +308,27 @@ namespace App
 
                 // WHERE 절 동적 생성
                 System.Text.StringBuilder sb = new System.Text.StringBuilder(Text.StringResources.GetText56());
-                List<SqliteParameter> pList = new List<SqliteParameter>();
+                List<SqliteParameter> parameters = new List<SqliteParameter>();
 
                 // Each term adds one clause and one parameter, and both names are built from the
                 // same index, so the clause formats and the GetText60 name format must stay in
                 // step. GetText57 is appended only between terms.
-                for (int index = 0; index < array.Length; index++)
+                for (int index = 0; index < terms.Length; index++)
                 {
                     if (index > 0)
                     {
                         _ = sb.Append(Text.StringResources.GetText57());
                     }
 
-                    string item = array[index];
+                    string item = terms[index];
 
                     // 접두 기호로 시작하면 나머지 문자열을 그대로 매개변수로 사용
                     if (item.StartsWith(Text.StringResources.GetText58()) && item.Length > 2)
                     {
-                        string cntKw = item.Substring(1);
+                        string keyword = item.Substring(1);
 
                         _ = sb.Append(string.Format(Text.StringResources.GetText59(), index));
-                        pList.Add(new SqliteParameter(string.Format(Text.StringResources.GetText60(), index), cntKw));
+                        parameters.Add(new SqliteParameter(string.Format(Text.StringResources.GetText60(), index), keyword));
                     }
                     // 사용자가 입력한 와일드카드 문자는 LIKE 패턴 문자로 치환합니다.
                     else if (item.Contains(Text.StringResources.GetText61()) || item.Contains(Text.StringResources.GetText62()))
@@ -337,7 +337,7 @@ namespace App
                         // result is not wrapped with GetText63 at either end.
                         string pattern = item.Replace(Text.StringResources.GetText61(), Text.StringResources.GetText63()).Replace(Text.StringResources.GetText62(), Text.StringResources.GetText64());
                         _ = sb.Append(string.Format(Text.StringResources.GetText65(), index));
-                        pList.Add(new SqliteParameter(string.Format(Text.StringResources.GetText60(), index), pattern));
+                        parameters.Add(new SqliteParameter(string.Format(Text.StringResources.GetText60(), index), pattern));
                     }
                     // 완성되지 않은 한글 자모만으로 된 검색어
                     else if (HangulJamo.IsJamoOnly(item))
@@ -345,19 +345,19 @@ namespace App
                         // Jamo-only terms use their own clause format, GetText66, but get the same
                         // wrapped parameter value as plain terms.
                         _ = sb.Append(string.Format(Text.StringResources.GetText66(), index));
-                        pList.Add(new SqliteParameter(string.Format(Text.StringResources.GetText60(), index), Text.StringResources.GetText63() + item + Text.StringResources.GetText63()));
+                        parameters.Add(new SqliteParameter(string.Format(Text.StringResources.GetText60(), index), Text.StringResources.GetText63() + item + Text.StringResources.GetText63()));
                     }
                     else
                     {
                         _ = sb.Append(string.Format(Text.StringResources.GetText65(), index));
-                        pList.Add(new SqliteParameter(string.Format(Text.StringResources.GetText60(), index), Text.StringResources.GetText63() + item + Text.StringResources.GetText63()));
+                        parameters.Add(new SqliteParameter(string.Format(Text.StringResources.GetText60(), index), Text.StringResources.GetText63() + item + Text.StringResources.GetText63()));
                     }
                 }
 
                 using (SqliteCommand command = connection.CreateCommand())
                 {
                     command.CommandText = sb.ToString();
-                    command.Parameters.AddRange(pList.ToArray());
+                    command.Parameters.AddRange(parameters.ToArray());
 
                     using (SqliteDataReader reader = command.ExecuteReader())
                     {
@@ -368,21 +368,20 @@ namespace App
                             // NULL in either throws and ends the whole search.
                             string name = reader.GetString(1); // name (alias)
 
-                            string driveName = reader.GetString(2);
-                            string dirName = name;
+                            string directoryPath = reader.GetString(2);
 
                             // 폴더/파일 여부는 7번째 컬럼 값을 따름
                             bool isDir = !reader.IsDBNull(6) && reader.GetInt32(6) == 1;
-                            // Path.Combine returns dirName alone when it is rooted, and on .NET
+                            // Path.Combine returns name alone when it is rooted, and on .NET
                             // Framework it throws ArgumentException for characters invalid in
                             // paths. Example: "C:\" and "a.txt" give "C:\a.txt".
-                            string itemPath = Path.Combine(driveName, dirName);
+                            string itemPath = Path.Combine(directoryPath, name);
 
                             // FileItem 객체 생성
                             SearchTool.Models.FileItem itemObj = new SearchTool.Models.FileItem
                             {
                                 Id = reader.GetInt64(0),
-                                Name = dirName,
+                                Name = name,
                                 Path = itemPath,
                                 DirId = 0L,
 
@@ -468,14 +467,14 @@ namespace App
                 // ignored and does not stop the main deletion.
                 if (resetSettings)
                 {
-                    string sourceDbPath = Path.Combine(this.DatabaseDirectory, Text.StringResources.GetText22());
-                    string secondaryPath = Path.Combine(this.DatabaseDirectory, Text.StringResources.GetText21());
+                    string foldersConfigPath = Path.Combine(this.DatabaseDirectory, Text.StringResources.GetText22());
+                    string secureModeFlagPath = Path.Combine(this.DatabaseDirectory, Text.StringResources.GetText21());
 
                     try
                     {
-                        if (File.Exists(sourceDbPath))
+                        if (File.Exists(foldersConfigPath))
                         {
-                            File.Delete(sourceDbPath);
+                            File.Delete(foldersConfigPath);
                         }
                     }
                     catch
@@ -485,9 +484,9 @@ namespace App
 
                     try
                     {
-                        if (File.Exists(secondaryPath))
+                        if (File.Exists(secureModeFlagPath))
                         {
-                            File.Delete(secondaryPath);
+                            File.Delete(secureModeFlagPath);
                         }
                     }
                     catch
@@ -564,8 +563,7 @@ namespace App
             // case collapse into one entry.
             HashSet<string> paths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-            DateTime cutoffDate = DateTime.Now;
-            cutoffDate = cutoffDate.AddDays(-days);
+            DateTime cutoffDate = DateTime.Now.AddDays(-days);
             // The cutoff uses local time, not UTC. Example: days = 7 at noon on the 10th gives
             // noon on the 3rd, and a negative days moves the cutoff into the future. It is bound
             // as text in the GetText70 format, so stored values must use the same format to

@@ -26,12 +26,12 @@ namespace App
                 if (c >= 0xAC00 && c <= 0xD7A3)
                 {
                     // 한글 음절 분해 (Hangul Decomposition)
-                    int jo = (c - 0xAC00) / (21 * 28);
+                    int initialIndex = (c - 0xAC00) / (21 * 28);
                     // (c - 0xAC00) / 588 is always 0 to 18 over this range, so the index stays
                     // inside the 19-entry table, whose order must follow Unicode's
                     // initial-consonant order. Example: '빨' is U+BE68, and 4712 / 588 = 8, giving
                     // 'ㅃ'.
-                    _ = resultSb.Append(initialConsonants[jo]);
+                    _ = resultSb.Append(initialConsonants[initialIndex]);
                 }
                 else
                 {
@@ -54,10 +54,10 @@ namespace App
             foreach (char c in text)
             {
                 // 한글 호환 자모 유니코드 대역 (0x3131 ~ 0x318E)
-                if (c < 12593 || c > 12686)
+                if (c < 0x3131 || c > 0x318E)
                 {
-                    // 12593 to 12686 is U+3131 to U+318E, which includes vowels and archaic jamo,
-                    // so "ㅏㅣ" passes. A space or any other character makes the result false.
+                    // The range includes vowels and archaic jamo, so "ㅏㅣ" passes. A space or any
+                    // other character makes the result false.
                     return false; // 한글 자모 범위가 아닌 문자가 하나라도 섞여있으면 false
                 }
             }

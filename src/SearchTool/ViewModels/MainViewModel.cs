@@ -23,7 +23,7 @@ namespace SearchTool.ViewModels
 {
     public partial class MainViewModel : ObservableObject
     {
-        private readonly FileIndexDatabase _databaseService;
+        private readonly FileIndexDatabase _database;
         private readonly IndexingService _indexingService;
         private CancellationTokenSource? _searchCts;
 
@@ -61,12 +61,12 @@ namespace SearchTool.ViewModels
         /// </summary>
         public string LastIndexedTimeText => $"{Properties.Resources.LastIndexedPrefix} {(LastIndexedTime == "기록 없음" || LastIndexedTime == Properties.Resources.NoHistory ? Properties.Resources.NoHistory : LastIndexedTime)}";
 
-        public MainViewModel(FileIndexDatabase databaseService, IndexingService indexingService)
+        public MainViewModel(FileIndexDatabase database, IndexingService indexingService)
         {
-            _databaseService = databaseService;
+            _database = database;
             _indexingService = indexingService;
 
-            _databaseService.CreateSchema();
+            _database.CreateSchema();
 
             LoadSettings();
             InitializeIdleTimer();
@@ -90,7 +90,7 @@ namespace SearchTool.ViewModels
             catch { }
 
             // Also re-read after the settings dialog closes, since LoadSettings runs again there.
-            LastIndexedTime = _databaseService.GetValue("LastIndexedTime", Properties.Resources.NoHistory);
+            LastIndexedTime = _database.GetValue("LastIndexedTime", Properties.Resources.NoHistory);
         }
 
         private void InitializeIdleTimer()
@@ -156,11 +156,11 @@ namespace SearchTool.ViewModels
                 catch { }
                 // Set even when reading the shortcut failed, so the create prompt is never shown
                 // later, even if the shortcut is deleted.
-                _databaseService.SetValue("HasAskedShortcut", "1");
+                _database.SetValue("HasAskedShortcut", "1");
             }
             else
             {
-                var hasAsked = _databaseService.GetValue("HasAskedShortcut", "0");
+                var hasAsked = _database.GetValue("HasAskedShortcut", "0");
                 if (hasAsked != "1")
                 {
                     var result = MessageBox.Show(Properties.Resources.ShortcutCreateConfirm,
@@ -172,7 +172,7 @@ namespace SearchTool.ViewModels
                     }
                     // Recorded whether the user answered Yes or No, so the create prompt appears
                     // at most once.
-                    _databaseService.SetValue("HasAskedShortcut", "1");
+                    _database.SetValue("HasAskedShortcut", "1");
                 }
             }
 
@@ -224,7 +224,7 @@ namespace SearchTool.ViewModels
             var oldFolders = string.Join("|", this.TargetFolders);
             var oldSecureMode = AppSettings.IsSecureModeEnabled;
 
-            var settingsViewModel = new SettingsViewModel(_databaseService);
+            var settingsViewModel = new SettingsViewModel(_database);
             var settingsWindow = new SettingsWindow(settingsViewModel)
             {
                 Owner = Application.Current.MainWindow
@@ -280,7 +280,7 @@ namespace SearchTool.ViewModels
         /// </summary>
         private void ExecuteSearch(string query)
         {
-            var results = _databaseService.SearchFiles(query);
+            var results = _database.SearchFiles(query);
             SearchResults = new ObservableCollection<FileItem>(results);
             var sanitizedQuery = Regex.Replace(query ?? string.Empty, "[\\p{C}-[\\r\\n\\t]]+", "");
             if (string.IsNullOrWhiteSpace(sanitizedQuery))
@@ -319,7 +319,7 @@ namespace SearchTool.ViewModels
                 // ContinueWith runs even when the delay is cancelled, so only a delay that ran its
                 // full 300 ms goes on to search. Any newer keystroke cancels the older one.
                 if (t.Status != TaskStatus.RanToCompletion) return;
-                var results = await Task.Run(() => _databaseService.SearchFiles(sanitizedQuery));
+                var results = await Task.Run(() => _database.SearchFiles(sanitizedQuery));
                 // A search that started before a newer keystroke can still finish later; this
                 // check drops its results so they never overwrite newer ones.
                 if (token.IsCancellationRequested) return;
@@ -363,8 +363,7 @@ namespace SearchTool.ViewModels
 
             // Holding Shift forces a full rebuild. A parameter of "-1" also forces; any other
             // integer limits the scan to that many days; non-numeric text is ignored.
-            bool isKeyboardForce = (Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift;
-            bool isForce = isKeyboardForce;
+            bool isForce = (Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift;
             int? limitDays = null;
 
             if (parameter != null)
@@ -393,7 +392,7 @@ namespace SearchTool.ViewModels
                 {
                     progress.Report(Properties.Resources.InitializingIndex);
                     // Maintenance runs only for a forced rebuild, and always before indexing.
-                    await Task.Run(() => _databaseService.RunMaintenance());
+                    await Task.Run(() => _database.RunMaintenance());
                 }
 
                 await _indexingService.IndexAsync(TargetFolders, progress, _indexingCts.Token, isForce, limitDays);
@@ -403,7 +402,7 @@ namespace SearchTool.ViewModels
                 // Stored only after indexing completes; cancellation or failure keeps the previous
                 // time. Format is local time to the second.
                 LastIndexedTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                _databaseService.SetValue("LastIndexedTime", LastIndexedTime);
+                _database.SetValue("LastIndexedTime", LastIndexedTime);
                 // With a query in the box, the count set by ExecuteSearch stays; the ready message
                 // replaces it only when the box is empty.
                 if (string.IsNullOrWhiteSpace(SearchText))

@@ -18,7 +18,7 @@ namespace SearchTool.ViewModels
 {
     public partial class SettingsViewModel : ObservableObject
     {
-        private readonly FileIndexDatabase _databaseService;
+        private readonly FileIndexDatabase _database;
         
         public Action? CloseAction { get; set; }
 
@@ -41,9 +41,9 @@ namespace SearchTool.ViewModels
         [ObservableProperty]
         private LanguageOption? _selectedLanguage;
 
-        public SettingsViewModel(FileIndexDatabase databaseService)
+        public SettingsViewModel(FileIndexDatabase database)
         {
-            _databaseService = databaseService;
+            _database = database;
             
             // 보안 모드 로드
             _isSecureModeEnabled = AppSettings.IsSecureModeEnabled;
@@ -52,14 +52,14 @@ namespace SearchTool.ViewModels
             DatabaseSizeText = SearchTool.Properties.Resources.Calculating;
             LoadSettings();
             
-            DatabaseSizeText = SearchTool.Properties.Resources.CurrentUsage + " " + _databaseService.GetDatabaseSize();
+            DatabaseSizeText = SearchTool.Properties.Resources.CurrentUsage + " " + _database.GetDatabaseSize();
 
             // 언어 초기화
             AvailableLanguages.Add(new LanguageOption { Code = "default", DisplayName = SearchTool.Properties.Resources.LangSystemDefault });
             AvailableLanguages.Add(new LanguageOption { Code = "ko-KR", DisplayName = SearchTool.Properties.Resources.LangKorean });
             AvailableLanguages.Add(new LanguageOption { Code = "en-US", DisplayName = SearchTool.Properties.Resources.LangEnglish });
 
-            string savedLang = _databaseService.GetValue("AppLanguage", "default");
+            string savedLang = _database.GetValue("AppLanguage", "default");
             // A missing or unrecognised saved code falls back to the first entry, "default".
             SelectedLanguage = AvailableLanguages.FirstOrDefault(l => l.Code == savedLang) ?? AvailableLanguages[0];
         }
@@ -138,10 +138,10 @@ namespace SearchTool.ViewModels
             {
                 // The language is stored as soon as it differs, also before the secure-mode
                 // prompt.
-                string oldLang = _databaseService.GetValue("AppLanguage", "default");
+                string oldLang = _database.GetValue("AppLanguage", "default");
                 if (SelectedLanguage.Code != oldLang)
                 {
-                    _databaseService.SetValue("AppLanguage", SelectedLanguage.Code);
+                    _database.SetValue("AppLanguage", SelectedLanguage.Code);
                     needsRestart = true;
                 }
             }
@@ -161,8 +161,8 @@ namespace SearchTool.ViewModels
                 AppSettings.IsSecureModeEnabled = IsSecureModeEnabled;
                 // DatabaseService reads this flag when it opens a connection, so the flag is
                 // stored before the database is reset and its schema recreated.
-                _databaseService.ResetDatabase(false);
-                _databaseService.CreateSchema(); 
+                _database.ResetDatabase(false);
+                _database.CreateSchema(); 
                 MessageBox.Show(SearchTool.Properties.Resources.SecModeChangeComplete, SearchTool.Properties.Resources.Notification, MessageBoxButton.OK, MessageBoxImage.Information);
                 // This path closes without offering the language restart, even if the language
                 // changed too.
@@ -203,7 +203,7 @@ namespace SearchTool.ViewModels
         {
             if (MessageBox.Show(SearchTool.Properties.Resources.ResetRestartConfirm, SearchTool.Properties.Resources.StorageMgmtTitle, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
-                _databaseService.ResetDatabase(true);
+                _database.ResetDatabase(true);
                 RestartApplication();
             }
         }
